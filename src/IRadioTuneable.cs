@@ -1,0 +1,20 @@
+using System.Threading.Tasks;
+
+namespace ZALVERO.ATE.MKVIIIConnection
+{
+    /// <summary>
+    /// Radio control commands shared by the board, module and signal source connections.
+    /// </summary>
+    public interface IRadioTuneable
+    {
+        Task<bool> RadioOn();
+
+        Task<bool> RadioOff();
+
+        Task<bool> EnablePacketSend();
+
+        Task<bool> SendRadioSettings(byte f0, byte f1, byte f2, byte power);
+
+        Task<bool> SaveRadioSettings(byte f0, byte f1, byte f2, byte power);
+    }
+}
