@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 
 using Stubs;
 using Xunit;
-using ZALVERO.ATE.MKVIIIConnection;
 
 // The stand-in's device list is shared by all tests.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -29,7 +28,7 @@ namespace ZALVERO.ATE.MKVIIIConnection.Tests
         }
 
         /// <summary>
-        /// Plugs in a device and connects to it by serial number.
+        /// Connects to a plugged in device by serial number, as a test program does.
         /// </summary>
         protected async Task<T> Connect<T>(StandInDevice device)
             where T : MKVIIIConnection, new()
