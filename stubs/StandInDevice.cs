@@ -128,6 +128,17 @@ namespace Stubs
             var command = message[0];
             var parameters = message.Skip(1).Take(29).ToArray();
             var address = parameters[1] + (parameters[2] << 8);
+            if (setCommandOfGet.ContainsValue(command))
+            {
+                settings[command] = parameters;
+                return new[] { StartByte };
+            }
+
+            if (setCommandOfGet.TryGetValue(command, out var setCommand))
+            {
+                return Frame(settings.GetValueOrDefault(setCommand, new byte[0]));
+            }
+
             switch (command)
             {
                 case 67:
@@ -138,17 +149,6 @@ namespace Stubs
                     var text = Encoding.ASCII.GetBytes(FirmwareVersion);
                     var sum = text.Sum(b => b);
                     return new[] { StartByte }.Concat(text).Concat(new byte[] { 0, (byte)(sum >> 8), (byte)sum, EndByte }).ToArray();
-                case 89:
-                case 99:
-                case 78:
-                case 103:
-                    settings[command] = parameters;
-                    return new[] { StartByte };
-                case 84:
-                case 100:
-                case 77:
-                case 102:
-                    return Frame(settings.GetValueOrDefault(setCommandOfGet[command], new byte[0]));
                 case 83:
                     return new[] { StartByte };
                 case 68:
