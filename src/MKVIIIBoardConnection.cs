@@ -61,7 +61,7 @@ namespace ZALVERO.ATE.MKVIIIConnection
         {
             // An empty description is also accepted, so devices that report no description still
             // match.
-            return DeviceDescriptions.Any(d => description.Contains(d)) || description.Contains(ProgrammedDiscription) || string.IsNullOrEmpty(description);
+            return string.IsNullOrEmpty(description) || DeviceDescriptions.Any(d => description.Contains(d)) || description.Contains(ProgrammedDiscription);
         }
 
         protected override Task<bool> VerifyDeviceConnection()

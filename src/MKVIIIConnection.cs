@@ -125,8 +125,7 @@ namespace ZALVERO.ATE.MKVIIIConnection
             Purge();
             byte[] result = await Request(101, 32, 20000);
 
-            // Throws if result is null or empty, because the first byte is read without a check.
-            if (result[0] == MessageStartByte && result[result.Length - 1] == MessageEndByte)
+            if (result != null && result[0] == MessageStartByte && result[result.Length - 1] == MessageEndByte)
             {
                 return result.ToList();
             }
@@ -139,7 +138,7 @@ namespace ZALVERO.ATE.MKVIIIConnection
             Purge();
             byte[] result = await Request(67, 32, 20000);
 
-            if (result[0] == MessageStartByte && result[result.Length - 1] == MessageEndByte)
+            if (result != null && result[0] == MessageStartByte && result[result.Length - 1] == MessageEndByte)
             {
                     var values = new List<int>();
 
@@ -221,7 +220,7 @@ namespace ZALVERO.ATE.MKVIIIConnection
             Purge();
             byte[] result = await Request(99, 32, 8000, args);
 
-            if (result[0] == MessageStartByte)
+            if (result != null && result[0] == MessageStartByte)
             {
                 return true;
             }
@@ -269,7 +268,7 @@ namespace ZALVERO.ATE.MKVIIIConnection
             Purge();
             byte[] result = await Request(83, 32, 8000, args);
 
-            if (result[0] == MessageStartByte)
+            if (result != null && result[0] == MessageStartByte)
             {
                 return true;
             }
@@ -290,7 +289,7 @@ namespace ZALVERO.ATE.MKVIIIConnection
             Purge();
             byte[] result = await Request(78, 32, 8000, args);
 
-            if (result[0] == MessageStartByte)
+            if (result != null && result[0] == MessageStartByte)
             {
                 return true;
             }
@@ -325,7 +324,7 @@ namespace ZALVERO.ATE.MKVIIIConnection
             Purge();
             byte[] result = await Request(103, 32, 8000, args);
 
-            if (result[0] == MessageStartByte)
+            if (result != null && result[0] == MessageStartByte)
             {
                 return true;
             }
@@ -340,6 +339,12 @@ namespace ZALVERO.ATE.MKVIIIConnection
             // startAddress 0x1234 is sent as 0x34, 0x12.
             byte[] results = await Request(82, 32, 2000, new byte[] { eeprom, (byte)(startAddress & 0x00ff), (byte)((startAddress & 0xff00) >> 8), (byte)(length & 0x00ff), (byte)((length & 0xff00) >> 8) });
 
+            // No reply gives null, a failed read.
+            if (results == null)
+            {
+                return null;
+            }
+
             // Returns a new array holding the same bytes as the reply.
             var data = new byte[results.Length];
             for (int index = 0; index < results.Length; index++)
@@ -353,10 +358,11 @@ namespace ZALVERO.ATE.MKVIIIConnection
         public async Task<bool> WriteData(byte eeprom = 0x00, int startAddress = 0, int length = 0, byte[] data = null)
         {
             Purge();
-            // The reply is not checked and data is never sent, so this returns true whenever the
-            // request finishes without an exception.
             var results = await Request(87, 32, 8000, new byte[] { eeprom, (byte)(startAddress & 0x00ff), (byte)((startAddress & 0xff00) >> 8), (byte)(length & 0x00ff), (byte)((length & 0xff00) >> 8) });
-            return true;
+            // As in WriteDataBlock the data follows the header; it is written once the device
+            // acknowledges it with the start byte.
+            var pageWriteResult = await WritePageToBuffer(data);
+            return pageWriteResult != null && pageWriteResult[0] == MessageStartByte;
         }
 
         public async Task<byte[]> WriteDataBlock(byte eeprom = 0x00, int startAddress = 0, int length = 0, byte[] data = null)
@@ -366,6 +372,11 @@ namespace ZALVERO.ATE.MKVIIIConnection
             // The raw page bytes follow the write header as a separate message, not wrapped in a
             // command frame.
             var pageWriteResult = await WritePageToBuffer(data);
+            if (pageWriteResult == null)
+            {
+                return null;
+            }
+
             var return_data = new byte[pageWriteResult.Length];
             for (int index = 0; index < pageWriteResult.Length; index++)
             {
@@ -379,6 +390,11 @@ namespace ZALVERO.ATE.MKVIIIConnection
         {
             Purge();
             byte[] results = await WriteToBuffer(data, 10000);
+            if (results == null)
+            {
+                return null;
+            }
+
             var return_data = new byte[results.Length];
             for (int index = 0; index < results.Length; index++)
             {
@@ -393,6 +409,10 @@ namespace ZALVERO.ATE.MKVIIIConnection
             // This sends the same command (67) as GetCurrentValues but skips Purge and returns the
             // raw reply unparsed.
             byte[] results = await Request(67, 32, 20000);
+            if (results == null)
+            {
+                return null;
+            }
 
             var return_data = new byte[results.Length];
             for (int index = 0; index < results.Length; index++)
@@ -450,7 +470,8 @@ namespace ZALVERO.ATE.MKVIIIConnection
 
         private string CheckMk8Result(byte[] data)
         {
-            if (data[0] == MessageStartByte && data[data.Length - 1] == MessageEndByte)
+            // A framed reply holds at least the start byte, the four closing bytes and no text.
+            if (data != null && data.Length >= 5 && data[0] == MessageStartByte && data[data.Length - 1] == MessageEndByte)
             {
                 // The reply checksum is 16 bits: the high byte sits three bytes from the end, the
                 // low byte two from the end.
@@ -472,7 +493,7 @@ namespace ZALVERO.ATE.MKVIIIConnection
                     return Encoding.ASCII.GetString(data).TrimStart('A').Remove(data.Length - 5);
                 }
             }
-            else if ((data.Length == 1) && (data[0] == MessageStartByte))
+            else if (data != null && (data.Length == 1) && (data[0] == MessageStartByte))
             {
                 return "A";
             }

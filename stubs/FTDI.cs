@@ -18,7 +18,8 @@ namespace FTD2XX_NET
         {
             FT_OK = 0,
             FT_DEVICE_NOT_FOUND = 2,
-            FT_DEVICE_NOT_OPENED = 3
+            FT_DEVICE_NOT_OPENED = 3,
+            FT_IO_ERROR = 4
         }
 
         public class FT_DEVICE_INFO_NODE
@@ -138,6 +139,12 @@ namespace FTD2XX_NET
             if (device == null)
             {
                 return FT_STATUS.FT_DEVICE_NOT_OPENED;
+            }
+
+            // An adapter unplugged while open takes no more bytes.
+            if (!StandInDevice.Attached().Contains(device))
+            {
+                return FT_STATUS.FT_IO_ERROR;
             }
 
             numBytesWritten = (uint)numBytesToWrite;

@@ -127,8 +127,7 @@ namespace ZALVERO.ATE.MKVIIIConnection.Tests
             var page = new byte[] { 10, 0x58, 30, 40 };
 
             Assert.Equal(new byte[] { 0x41 }, await connection.WriteDataBlock(1, 0x1234, 4, page));
-            Assert.True(await connection.WriteData(0, 0x20, 2));
-            Assert.Equal(new byte[] { 0x41 }, await connection.WritePageToBuffer(new byte[] { 7, 8 }));
+            Assert.True(await connection.WriteData(0, 0x20, 2, new byte[] { 7, 8 }));
 
             Assert.Equal(new byte[] { 0x41, 10, 0x58, 30, 40, 0x58 }, await connection.ReadDataBlock(1, 0x1234, 4));
             Assert.Equal(new byte[] { 0x41, 7, 8, 0x58 }, await connection.ReadDataBlock(0, 0x20, 2));

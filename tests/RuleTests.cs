@@ -19,6 +19,8 @@ namespace ZALVERO.ATE.MKVIIIConnection.Tests
             Assert.Equal("", await connection.GetFirmwareVersion());
             board.NextAnswer = new byte[] { 0x41 };
             Assert.Equal("A", await connection.GetFirmwareVersion());
+            board.NextAnswer = new byte[] { 0x41, 0x58 };
+            Assert.Equal("", await connection.GetFirmwareVersion());
         }
 
         [Fact]
@@ -39,6 +41,26 @@ namespace ZALVERO.ATE.MKVIIIConnection.Tests
             board.NextAnswer = new byte[0];
 
             Assert.False(await connection.TurnOnCarrier());
+        }
+
+        [Fact]
+        public async Task UnpluggedBoardGivesNoResults()
+        {
+            var board = PlugIn(MKVIIIBoardConnection.ProgrammedDiscription, 187500);
+            var connection = await Connect<MKVIIIBoardConnection>(board);
+            board.Unplug();
+
+            Assert.Null(await connection.GetRawCurrentValues());
+            Assert.Null(await connection.GetCurrentValues());
+            Assert.Null(await connection.TestChecksum());
+            Assert.Equal("", await connection.GetFirmwareVersion());
+            Assert.False(await connection.SetPT100Gain(new byte[] { 4 }));
+            Assert.False(await connection.SetCurrentClampConfig(new byte[] { 5 }));
+            Assert.False(await connection.SetLightIndicatorSetup(new byte[] { 6 }));
+            Assert.False(await connection.StartLogging(new byte[] { 1 }));
+            Assert.Null(await connection.ReadDataBlock(0, 0, 4));
+            Assert.Null(await connection.WriteDataBlock(0, 0, 1, new byte[] { 9 }));
+            Assert.False(await connection.WriteData(0, 0, 1, new byte[] { 9 }));
         }
 
         [Fact]
