@@ -358,7 +358,7 @@ namespace ZALVERO.ATE.MKVIIIConnection
         public async Task<bool> WriteData(byte eeprom = 0x00, int startAddress = 0, int length = 0, byte[] data = null)
         {
             Purge();
-            var results = await Request(87, 32, 8000, new byte[] { eeprom, (byte)(startAddress & 0x00ff), (byte)((startAddress & 0xff00) >> 8), (byte)(length & 0x00ff), (byte)((length & 0xff00) >> 8) });
+            await Request(87, 32, 8000, new byte[] { eeprom, (byte)(startAddress & 0x00ff), (byte)((startAddress & 0xff00) >> 8), (byte)(length & 0x00ff), (byte)((length & 0xff00) >> 8) });
             // As in WriteDataBlock the data follows the header; it is written once the device
             // acknowledges it with the start byte.
             var pageWriteResult = await WritePageToBuffer(data);
@@ -368,7 +368,7 @@ namespace ZALVERO.ATE.MKVIIIConnection
         public async Task<byte[]> WriteDataBlock(byte eeprom = 0x00, int startAddress = 0, int length = 0, byte[] data = null)
         {
             Purge();
-            var results = await Request(87, 32, 8000, new byte[] { eeprom, (byte)(startAddress & 0x00ff), (byte)((startAddress & 0xff00) >> 8), (byte)(length & 0x00ff), (byte)((length & 0xff00) >> 8) });
+            await Request(87, 32, 8000, new byte[] { eeprom, (byte)(startAddress & 0x00ff), (byte)((startAddress & 0xff00) >> 8), (byte)(length & 0x00ff), (byte)((length & 0xff00) >> 8) });
             // The raw page bytes follow the write header as a separate message, not wrapped in a
             // command frame.
             var pageWriteResult = await WritePageToBuffer(data);
@@ -483,7 +483,7 @@ namespace ZALVERO.ATE.MKVIIIConnection
                 // four bytes.
                 for (int i = 1; i < data.Length - 4; i++)
                 {
-                    calCheckSum += (int)data[i];
+                    calCheckSum += data[i];
                 }
 
                 if (calCheckSum == (msgCheckSum_Msb + msgCheckSum_Lsb))
