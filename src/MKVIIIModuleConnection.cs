@@ -39,9 +39,8 @@ namespace ZALVERO.ATE.MKVIIIConnection
 
         public async Task<string> GetModuleSerial()
         {
-            // Uses the first device listed. If ListDevices does not return a List<UsbDevice>, the
-            // cast gives null and FirstOrDefault throws.
-            var devices = await ListDevices() as List<UsbDevice>;
+            // Uses the first device listed.
+            var devices = await ListDevices();
             var device = devices.FirstOrDefault();
 
             if (device != null)
